@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace IxvaVia.Functions
+{
+    public class Fnc_StoredProcedures
+    {
+        public const string sqlClientVehicleConfiguationAdd = "sp_ClientVehicleConfigurationAdd";
+    }
+}

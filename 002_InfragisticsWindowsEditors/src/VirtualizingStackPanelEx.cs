@@ -1,0 +1,36 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Infragistics.Windows.Editors
+{
+    [DesignTimeVisible(false)]
+    public class VirtualizingStackPanelEx : VirtualizingStackPanel
+    {
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            // Without a scroll owner both viewport readings are zero, so no re-measure is
+            // requested.
+            double oldViewport = this.ScrollOwner == null ? 0 : this.Orientation == Orientation.Vertical ? this.ViewportHeight : this.ViewportWidth;
+
+            Size result = base.MeasureOverride(availableSize);
+            double newViewport = this.ScrollOwner == null ? 0 : this.Orientation == Orientation.Vertical ? this.ViewportHeight : this.ViewportWidth;
+
+            if (!CoreUtilities.AreClose(oldViewport, newViewport))
+            {
+                // The visual parent is invalidated only when it is not already awaiting measure,
+                // so a viewport change reaches it once per measure pass.
+                UIElement scrollOwner = VisualTreeHelper.GetParent(this) as UIElement;
+
+                if (scrollOwner != null &&
+                    scrollOwner.IsMeasureValid == true)
+                {
+                    scrollOwner.InvalidateMeasure();
+                }
+            }
+
+            return result;
+        }
+    }
+}
