@@ -92,7 +92,7 @@ namespace IxvaVia.General
             }
         }
 
-        private bool IsUpdateRequired()
+        internal bool IsUpdateRequired()
         {
             using (MySqlConnection externalConnection = new MySqlConnection(_externalConnectionString))
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
+using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using Syncfusion.UI.Xaml.Scheduler;
 using System.Windows.Media;

@@ -1,5 +1,6 @@
 using IxvaVia.Functions;
 using IxvaVia.General.Clients;
+using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data;

@@ -1,7 +1,7 @@
 using IxvaVia.Functions;
 using IxvaVia.General;
 using IxvaVia.General.Clients;
-using IxvaVia.General.NavChecker;
+using static IxvaVia.General.NavChecker;
 using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using System;
@@ -51,27 +51,38 @@ namespace IxvaVia.Screens
         private string clientCNESST = ClientsSettings.clientCNESST;
         private bool isActive = ClientsSettings.IsActive;
 
-        private readonly IConfiguration _configuration;
+        protected readonly IConfiguration _configuration;
         private readonly string[] selectedTransportTypes;
         private string contractNumber;
         private string contractClient;
 
-        public Frm_ClientsModify(int clientId, string clientCode)
+        public Frm_ClientsModify(int clientId, string clientCode) : this(ClientsSettings.Id)
         {
-            // Must run before anything touches a named control, since LoadClientData below fills
-            // the text boxes.
-            InitializeComponent();
-
             // The contracts grid is filled on Loaded, after the window exists, rather than in the
             // constructor.
             Loaded += Frm_ClientsModify_Loaded;
 
-            // The configuration must be ready before LoadClientData, because every query builds
-            // its connection from the "LocalDb" connection string.
+            // After the lists, so that the stored payment type and term select their items.
+            LoadClientData();
+        }
+
+        /// <summary>
+        /// The part shared with Frm_ClientsAdd: the window and its three lists, with the transport
+        /// types stored for the client of that id checked.
+        /// </summary>
+        protected Frm_ClientsModify(int transportTypesClientId)
+        {
+            // Must run before anything touches a named control, since the loads below fill them.
+            InitializeComponent();
+
+            // The configuration must be ready before the loads, because every query builds its
+            // connection from the "LocalDb" connection string.
             Fnc_Global.InitializeConfiguration();
             _configuration = Fnc_Global.Configuration;
             btnUpdate.Content = AppUtils.ButtonModifyContent;
-            LoadClientData();
+            LoadTransportTypeCbx(transportTypesClientId);
+            LoadPaymentTypeCbx();
+            LoadPaymentTermCbx();
         }
 
 
@@ -91,7 +102,7 @@ namespace IxvaVia.Screens
         /// stored value is names joined by ", ", as GetSelectedTransportTypes writes it. A stored
         /// name that is not in clients_typetransport is dropped without notice.
         /// </summary>
-        private void LoadTransportTypeCbx()
+        private void LoadTransportTypeCbx(int clientId)
         {
             using (MySqlConnection connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
             {
@@ -120,7 +131,7 @@ namespace IxvaVia.Screens
                     string query2 = "SELECT clientTransportType FROM clients WHERE id = @id";
 
                     MySqlCommand cmd2 = new MySqlCommand(query2, connection);
-                    cmd2.Parameters.AddWithValue("@id", ClientsSettings.Id);
+                    cmd2.Parameters.AddWithValue("@id", clientId);
                     dataReader = cmd2.ExecuteReader();
                     if (dataReader.Read())
                     {
@@ -311,8 +322,40 @@ namespace IxvaVia.Screens
             return string.Join(", ", selectedItems);
         }
 
+        /// <summary>
+        /// One parameter per clients column, taken from the controls at click time; Frm_ClientsAdd
+        /// inserts with the same ones.
+        /// </summary>
+        protected void AddClientParameters(MySqlCommand cmd)
+        {
+            cmd.Parameters.AddWithValue("@clientName", clientNameTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientCode", clientCodeTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientWebsite", clientWebsiteTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientPhone", clientPhoneTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientPaymentType", clientPaymentTypeCbx.Text);
+            cmd.Parameters.AddWithValue("@clientPaymentTerm", clientTermCbx.Text);
+            cmd.Parameters.AddWithValue("@clientAddressLine1", clientAddressLine1TxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientAddressLine2", clientAddressLine2TxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientEmail", clientEmailTxtBx.Text);
+            // Taken from the checkbox states at click time.
+            string selectedTypes = GetSelectedTransportTypes();
+            cmd.Parameters.AddWithValue("@clientTransportType", selectedTypes);
+            cmd.Parameters.AddWithValue("@clientDBA", clientDBATxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientPrincipalName", clientPrincipalNameTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientPrincipalCellPhone", clientPrincipalCellPhoneTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientSecondContactName", clientSecondContactNameTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientSecondContactEmail", clientSecondContactEmailTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientFaxPhone", clientFaxPhoneTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientOtherPhone", clientOtherPhoneTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientPostalCode", clientPostalCodeTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientNEQ", clientNEQTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientComments", clientCommentsTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientCDL", clientCDLTxtBx.Text);
+            cmd.Parameters.AddWithValue("@clientCNESST", clientCNESSTTxtBx.Text);
+        }
+
         // Mise a jour des informations du client
-        private void btnUpdate_Click(object sender, RoutedEventArgs e)
+        protected virtual void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
             using (MySqlConnection connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
             {
@@ -350,30 +393,7 @@ namespace IxvaVia.Screens
                 id = @_clientId";
 
                     MySqlCommand cmd = new MySqlCommand(updateQuery, connection);
-                    cmd.Parameters.AddWithValue("@clientName", clientNameTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientCode", clientCodeTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientWebsite", clientWebsiteTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientPhone", clientPhoneTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientPaymentType", clientPaymentTypeCbx.Text);
-                    cmd.Parameters.AddWithValue("@clientPaymentTerm", clientTermCbx.Text);
-                    cmd.Parameters.AddWithValue("@clientAddressLine1", clientAddressLine1TxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientAddressLine2", clientAddressLine2TxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientEmail", clientEmailTxtBx.Text);
-                    // Taken from the checkbox states at click time.
-                    string selectedTypes = GetSelectedTransportTypes();
-                    cmd.Parameters.AddWithValue("@clientTransportType", selectedTypes);
-                    cmd.Parameters.AddWithValue("@clientDBA", clientDBATxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientPrincipalName", clientPrincipalNameTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientPrincipalCellPhone", clientPrincipalCellPhoneTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientSecondContactName", clientSecondContactNameTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientSecondContactEmail", clientSecondContactEmailTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientFaxPhone", clientFaxPhoneTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientOtherPhone", clientOtherPhoneTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientPostalCode", clientPostalCodeTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientNEQ", clientNEQTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientComments", clientCommentsTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientCDL", clientCDLTxtBx.Text);
-                    cmd.Parameters.AddWithValue("@clientCNESST", clientCNESSTTxtBx.Text);
+                    AddClientParameters(cmd);
                     // The row is chosen by ClientsSettings.Id as it is when Save is clicked.
                     cmd.Parameters.AddWithValue("@_clientId", ClientsSettings.Id);
 
@@ -403,7 +423,7 @@ namespace IxvaVia.Screens
         }
 
 
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        protected virtual void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             // Unlike the save path, this window is only hidden. It stays alive while the list runs
             // as a modal dialog, and this handler waits until that dialog closes.

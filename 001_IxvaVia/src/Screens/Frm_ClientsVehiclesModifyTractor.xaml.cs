@@ -1,5 +1,5 @@
 using IxvaVia.General;
-using IxvaVia.General.GetUsersInformations;
+using static IxvaVia.General.GetUsersInformations;
 using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using System;

@@ -135,9 +135,7 @@ namespace IxvaVia.Screens
         /// <summary>
         /// Exports renewable contracts whose end date has not passed into a new workbook. NOW()
         /// uses the MySQL server's clock including the time of day. If contractDateTo holds only a
-        /// date, a contract ending today compares as midnight and is already left out. The EPPlus
-        /// license context is set before the package is created, because EPPlus refuses to build
-        /// one without it.
+        /// date, a contract ending today compares as midnight and is already left out.
         /// </summary>
         private void GenerateExcel()
         {
@@ -163,9 +161,6 @@ namespace IxvaVia.Screens
                     }
                 }
             }
-
-            // Set Excel package license context to Commercial
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Create an Excel package
             using (var package = new ExcelPackage())

@@ -1,7 +1,4 @@
-using IxvaVia.Class;
-using IxvaVia.General.NavChecker;
-using IxvaVia.General.Notifications;
-using IxvaVia.Screens.Functions;
+using static IxvaVia.General.NavChecker;
 using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using Syncfusion.UI.Xaml.Grid;

@@ -284,6 +284,14 @@ namespace IxvaVia.Screens
 
         private void btnCancel_Click_1(object sender, RoutedEventArgs e)
         {
+            ReturnToCalendar();
+        }
+
+        /// <summary>
+        /// The way back after Cancel or a successful update; Frm_PermitsModify goes back elsewhere.
+        /// </summary>
+        protected virtual void ReturnToCalendar()
+        {
             Frm_ClientsCalendar frmClientsCalendar = new Frm_ClientsCalendar();
             this.Hide();
 
@@ -758,7 +766,7 @@ namespace IxvaVia.Screens
                     if (rowsAffected > 0)
                     {
                         MessageBox.Show("Permis mis à jour avec succès.");
-                        this.Close(); // Close the modal window
+                        ReturnToCalendar();
                     }
                     else
                     {
