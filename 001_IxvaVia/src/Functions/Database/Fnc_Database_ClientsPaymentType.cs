@@ -27,7 +27,8 @@ namespace IxvaVia.Functions.Database
                 var fields = new List<(string Name, string Type)>();
 
 
-                fields.Add(("paymentTerm", "VARCHAR(200) COLLATE utf8mb4_0900_ai_ci NOT NULL"));
+                fields.Add(("paymentType", "VARCHAR(200) COLLATE utf8mb4_0900_ai_ci NOT NULL"));
+                fields.Add(("IsActive", "INT"));
 
                 foreach (var field in fields)
                 {

@@ -35,7 +35,7 @@ namespace IxvaVia.Functions.Database
                 var fieldsToCheck = new List<(string fieldName, string fieldType)>();
 
                 // Define the fields and their expected types
-                fieldsToCheck.Add(("contractClientName", "INT NOT NULL"));
+                fieldsToCheck.Add(("contractClientName", "VARCHAR(200) NOT NULL"));
                 // contractClientCode is capped at 100 characters, shorter than the 200 used for
                 // the other codes and names.
                 fieldsToCheck.Add(("contractClientCode", "VARCHAR(100) NOT NULL"));
