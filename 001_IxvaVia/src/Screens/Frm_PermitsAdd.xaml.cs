@@ -209,17 +209,26 @@ namespace IxvaVia.Screens
         // Méthode pour annuler et revenir à la liste des permis
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            if (NavCheck)
+            ReturnAfterSave(this, NavCheck);
+        }
+
+        /// <summary>
+        /// Goes back to the client edit screen for the client held in ClientsSettings when the
+        /// permit window was opened from it, otherwise hides the window and opens the permit list.
+        /// Frm_PermitsModify goes back the same way.
+        /// </summary>
+        internal static void ReturnAfterSave(Window permitWindow, bool fromClients)
+        {
+            if (fromClients)
             {
                 Frm_ClientsModify modifyclients = new Frm_ClientsModify(Clients.ClientsSettings.Id, Clients.ClientsSettings.clientCode);
-                NavCheck = false;
-                this.Close();
+                permitWindow.Close();
                 modifyclients.ShowDialog();
             }
             else
             {
                 Frm_PermitsLists permitsList = new Frm_PermitsLists();
-                this.Hide();
+                permitWindow.Hide();
                 permitsList.ShowDialog();
             }
         }
@@ -655,22 +664,8 @@ namespace IxvaVia.Screens
                     if (rowsAffected > 0)
                     {
                         MessageBox.Show("Contrat enregistré avec succès.");
-                        // NavCheck was read once at construction from NavFromClients. When set,
-                        // the form returns to the client edit screen for the client held in
-                        // ClientsSettings; otherwise it hides and opens the permit list.
-                        if (NavCheck)
-                        {
-                            Frm_ClientsModify modifyclients = new Frm_ClientsModify(Clients.ClientsSettings.Id, Clients.ClientsSettings.clientCode);
-                            NavCheck = false;
-                            this.Close();
-                            modifyclients.ShowDialog();
-                        }
-                        else
-                        {
-                            Frm_PermitsLists permitsList = new Frm_PermitsLists();
-                            this.Hide();
-                            permitsList.ShowDialog();
-                        }
+                        // NavCheck was read once at construction from NavFromClients.
+                        ReturnAfterSave(this, NavCheck);
                     }
                     else
                     {

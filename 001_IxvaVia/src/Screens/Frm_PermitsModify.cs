@@ -1,4 +1,3 @@
-using IxvaVia.General.Clients;
 using static IxvaVia.General.NavChecker;
 
 namespace IxvaVia.Screens
@@ -20,19 +19,9 @@ namespace IxvaVia.Screens
         /// </summary>
         protected override void ReturnToCalendar()
         {
-            if (NavigationPermits.NavFromClients)
-            {
-                Frm_ClientsModify modifyclients = new Frm_ClientsModify(Clients.ClientsSettings.Id, Clients.ClientsSettings.clientCode);
-                NavigationPermits.NavFromClients = false;
-                this.Close();
-                modifyclients.ShowDialog();
-            }
-            else
-            {
-                Frm_PermitsLists permitsList = new Frm_PermitsLists();
-                this.Hide();
-                permitsList.ShowDialog();
-            }
+            bool fromClients = NavigationPermits.NavFromClients;
+            NavigationPermits.NavFromClients = false;
+            Frm_PermitsAdd.ReturnAfterSave(this, fromClients);
         }
     }
 }
