@@ -274,6 +274,7 @@ namespace IxvaVia.Screens
                             // values load as "" rather than null.
                             this.clientName = reader["clientName"].ToString();
                             this.clientCode = reader["clientCode"].ToString();
+                            Clients.ClientsSettings.clientCode = this.clientCode;
                             this.clientWebsite = reader["clientWebsite"].ToString();
                             this.clientPhone = reader["clientPhone"].ToString();
                             this.clientPaymentType = reader["clientPaymentType"].ToString();
