@@ -57,6 +57,7 @@ namespace IxvaVia.Screens
                 // selected DataRowView row.
                 sfDataGrid.MouseDoubleClick += SfDataGrid_MouseDoubleClick;
 
+                LoadPermitsTypeCbx();
                 LoadPermitsInfo(contractClient, contractNumber);
 
             }
@@ -85,8 +86,8 @@ namespace IxvaVia.Screens
 
 
                     // On each row the text boxes are overwritten, so they keep the last row's
-                    // values, while each combo box gains one entry per row. The combos therefore
-                    // hold only stored values, not full lists.
+                    // values, while the name and state combo boxes gain one entry per row and so
+                    // hold only stored values. The type is selected in the full list.
                     while (reader.Read())
                     {
 
@@ -97,7 +98,7 @@ namespace IxvaVia.Screens
                         // dates assigned below then replace that value, so the screen shows the
                         // database values.
                         permitsTimeDaysTxtBx.Text = reader["contractTime"].ToString();
-                        contractPermitTypeCbx.Items.Add(reader["contractType"].ToString());
+                        contractPermitTypeCbx.SelectedItem = reader["contractType"].ToString();
                         // A NULL in contractRenew, contractDateFrom or contractDateTo makes these
                         // casts throw. The catch below then shows the error, and the fields after
                         // the failing one stay unset.
@@ -106,7 +107,6 @@ namespace IxvaVia.Screens
                         dtpEndDate.Value = (DateTime)reader["contractDateTo"];
                         clientNameCbx.Items.Add(reader["contractClientName"].ToString());
                         contractStateCbx.Items.Add(reader["contractState"].ToString());
-                        contractPermitTypeCbx.Items.Add(reader["contractType"].ToString());
                     }
 
                     if (contractStateCbx.Items.Count > 0)
@@ -119,11 +119,6 @@ namespace IxvaVia.Screens
                         // Selecting the name fires clientNameCbx_SelectionChanged, which replaces
                         // the client code text with the code looked up by that name.
                         clientNameCbx.SelectedIndex = 0;
-                    }
-
-                    if (contractPermitTypeCbx.Items.Count > 0)
-                    {
-                        contractPermitTypeCbx.SelectedIndex = 0;
                     }
                 }
                 catch (Exception ex)
