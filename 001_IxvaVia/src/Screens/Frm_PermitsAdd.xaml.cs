@@ -696,7 +696,6 @@ namespace IxvaVia.Screens
                     contractUnitTractorCbx.Items.Clear();
                     while (reader.Read())
                     {
-                        contractUnitTractorCbx.Items.Add(codeClientTxtBx.Text);
                         contractUnitTractorCbx.Items.Add(reader["ClientVehicleUnit"].ToString());
                     }
                 }
