@@ -78,8 +78,8 @@ namespace IxvaVia.Screens
 
                     while (reader.Read())
                     {
-                        // The subject has the form "number - client - state". Spaces and hyphens
-                        // are the separators ExtractContractDetails relies on to recover the
+                        // The subject has the form "number - client - state". The " - "
+                        // separator is what ExtractContractDetails relies on to recover the
                         // number and client.
                         string eventName = $"{reader.GetString("contractNumber")} - {reader.GetString("contractClient")} - {reader.GetString("contractState")}";
                         // GetString and GetDateTime throw on a NULL column. That stops the loop,
@@ -235,12 +235,12 @@ namespace IxvaVia.Screens
         }
 
         /// <summary>
-        /// Splits on every space and hyphen. "C12 - Acme - Active" gives ("C12", "Acme"), and a
-        /// client named "Acme Transport" comes back as only "Acme".
+        /// Splits on the " - " separator only. "QC-2026-0117 - CNE-02 - QC" gives
+        /// ("QC-2026-0117", "CNE-02").
         /// </summary>
         private (string contractNumber, string contractClient) ExtractContractDetails(string subject)
         {
-            string[] parts = subject.Split(new char[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = subject.Split(new string[] { " - " }, StringSplitOptions.None);
 
             if (parts.Length >= 2)
             {
