@@ -77,6 +77,10 @@ namespace IxvaVia.Tests
             };
             Assert.Equal(expectedColumnCounts, ColumnCounts());
 
+            // The provinces and territories, then the states, under the two countries the state lists sort on.
+            Assert.Equal(13L, Scalar("SELECT COUNT(*) FROM permits_state WHERE stateCountry = 'Canada'"));
+            Assert.Equal(63L, Scalar("SELECT COUNT(*) FROM permits_state"));
+
             // The queries of Frm_Config_PaymentType.
             Execute(connectionString, "INSERT INTO clients_paymenttype (paymentType, IsActive) VALUES (@paymentType, 1)", ("@paymentType", "Chèque"));
             Assert.Equal("Chèque", Scalar("SELECT paymentType FROM clients_paymenttype WHERE IsActive = 1 ORDER BY paymentType ASC"));
@@ -95,6 +99,7 @@ namespace IxvaVia.Tests
             Assert.Equal(expectedColumnCounts, ColumnCounts());
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM clients_paymenttype"));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM permits_contract_documents"));
+            Assert.Equal(63L, Scalar("SELECT COUNT(*) FROM permits_state"));
         }
 
         private Dictionary<string, int> ColumnCounts()

@@ -8,7 +8,8 @@ namespace IxvaVia.Functions.Database
 {
     /// <summary>
     /// Adds any missing columns to permits_state and leaves existing columns unchanged. There is no
-    /// IsActive column here.
+    /// IsActive column here. An empty table then receives the provinces, territories and states
+    /// that ship with the program.
     /// </summary>
     public class Fnc_Database_PermitsState
     {
@@ -71,7 +72,51 @@ namespace IxvaVia.Functions.Database
                         }
                     }
                 }
+
+                // Rows already present, even a partial list, are left as they are.
+                using (var countCommand = new MySqlCommand($"SELECT COUNT(*) FROM {tableName};", localConnection))
+                {
+                    if (Convert.ToInt32(countCommand.ExecuteScalar()) == 0)
+                    {
+                        foreach (var state in statesToInsert)
+                        {
+                            string insertStateQuery = $"INSERT INTO {tableName} (stateName, stateAbb, stateCountry) VALUES (@stateName, @stateAbb, @stateCountry);";
+
+                            using (var insertStateCommand = new MySqlCommand(insertStateQuery, localConnection))
+                            {
+                                insertStateCommand.Parameters.AddWithValue("@stateName", state.stateName);
+                                insertStateCommand.Parameters.AddWithValue("@stateAbb", state.stateAbb);
+                                insertStateCommand.Parameters.AddWithValue("@stateCountry", state.stateCountry);
+                                insertStateCommand.ExecuteNonQuery();
+                            }
+                        }
+                        Console.WriteLine($"{statesToInsert.Count} states added to table '{tableName}'.");
+                    }
+                }
             }
         }
+
+        // stateCountry is 'Canada' or 'USA', the two values the state lists sort on.
+        private static readonly List<(string stateName, string stateAbb, string stateCountry)> statesToInsert = new List<(string, string, string)>
+        {
+            ("Alberta", "AB", "Canada"), ("Colombie-Britannique", "BC", "Canada"), ("Île-du-Prince-Édouard", "PE", "Canada"),
+            ("Manitoba", "MB", "Canada"), ("Nouveau-Brunswick", "NB", "Canada"), ("Nouvelle-Écosse", "NS", "Canada"),
+            ("Nunavut", "NU", "Canada"), ("Ontario", "ON", "Canada"), ("Québec", "QC", "Canada"),
+            ("Saskatchewan", "SK", "Canada"), ("Terre-Neuve-et-Labrador", "NL", "Canada"), ("Territoires du Nord-Ouest", "NT", "Canada"),
+            ("Yukon", "YT", "Canada"),
+            ("Alabama", "AL", "USA"), ("Alaska", "AK", "USA"), ("Arizona", "AZ", "USA"), ("Arkansas", "AR", "USA"),
+            ("Californie", "CA", "USA"), ("Caroline du Nord", "NC", "USA"), ("Caroline du Sud", "SC", "USA"), ("Colorado", "CO", "USA"),
+            ("Connecticut", "CT", "USA"), ("Dakota du Nord", "ND", "USA"), ("Dakota du Sud", "SD", "USA"), ("Delaware", "DE", "USA"),
+            ("Floride", "FL", "USA"), ("Géorgie", "GA", "USA"), ("Hawaï", "HI", "USA"), ("Idaho", "ID", "USA"),
+            ("Illinois", "IL", "USA"), ("Indiana", "IN", "USA"), ("Iowa", "IA", "USA"), ("Kansas", "KS", "USA"),
+            ("Kentucky", "KY", "USA"), ("Louisiane", "LA", "USA"), ("Maine", "ME", "USA"), ("Maryland", "MD", "USA"),
+            ("Massachusetts", "MA", "USA"), ("Michigan", "MI", "USA"), ("Minnesota", "MN", "USA"), ("Mississippi", "MS", "USA"),
+            ("Missouri", "MO", "USA"), ("Montana", "MT", "USA"), ("Nebraska", "NE", "USA"), ("Nevada", "NV", "USA"),
+            ("New Hampshire", "NH", "USA"), ("New Jersey", "NJ", "USA"), ("New York", "NY", "USA"), ("Nouveau-Mexique", "NM", "USA"),
+            ("Ohio", "OH", "USA"), ("Oklahoma", "OK", "USA"), ("Oregon", "OR", "USA"), ("Pennsylvanie", "PA", "USA"),
+            ("Rhode Island", "RI", "USA"), ("Tennessee", "TN", "USA"), ("Texas", "TX", "USA"), ("Utah", "UT", "USA"),
+            ("Vermont", "VT", "USA"), ("Virginie", "VA", "USA"), ("Virginie-Occidentale", "WV", "USA"), ("Washington", "WA", "USA"),
+            ("Wisconsin", "WI", "USA"), ("Wyoming", "WY", "USA")
+        };
     }
 }
