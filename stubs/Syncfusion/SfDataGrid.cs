@@ -1,5 +1,7 @@
 // Stand-in for the Syncfusion SfDataGrid control, built on WPF's DataGrid.
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Syncfusion.UI.Xaml.Grid
 {
@@ -25,6 +27,19 @@ namespace Syncfusion.UI.Xaml.Grid
         {
             get => !IsReadOnly;
             set => IsReadOnly = !value;
+        }
+
+        /// <summary>
+        /// The right button selects the row under the pointer, before the grid's own
+        /// MouseRightButtonDown handlers open their menus on SelectedItem.
+        /// </summary>
+        protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
+        {
+            if (e.OriginalSource is DependencyObject element && ContainerFromElement(this, element) is DataGridRow row)
+            {
+                SelectedItem = row.Item;
+            }
+            base.OnPreviewMouseRightButtonDown(e);
         }
 
         /// <summary>Star shares the width evenly between the columns.</summary>
