@@ -132,8 +132,12 @@ namespace IxvaVia.Screens
                 string debutServ = debutServTxtBx.Text.Trim();
                 string finServ = finServTxtBx.Text.Trim();
 
-                // Insertion des données dans la base de données
-                InsertVehicleForClient(unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb, noParc, grMasse, debutServ, finServ);
+                // Insertion des données dans la base de données. When it fails, the error has been
+                // shown and the form stays open with what was typed.
+                if (!InsertVehicleForClient(unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb, noParc, grMasse, debutServ, finServ))
+                {
+                    return;
+                }
 
                 // Affichage du message de succès et fermeture de la fenêtre
                 MessageBox.Show("Véhicule ajouté avec succès!", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -158,7 +162,7 @@ namespace IxvaVia.Screens
         }
 
         // Méthode pour insérer un véhicule et lier au client
-        private void InsertVehicleForClient(string unit, string locateur, string sousTraitant, string serialNo, string year, string make, string model, string equipType, string plaque, string state, string masseNette, string nbAxle, string nbAxleComb, string noParc, string grMasse, string debutServ, string finServ)
+        private bool InsertVehicleForClient(string unit, string locateur, string sousTraitant, string serialNo, string year, string make, string model, string equipType, string plaque, string state, string masseNette, string nbAxle, string nbAxleComb, string noParc, string grMasse, string debutServ, string finServ)
         {
             // Inserts one row with type "Tractor" and IsActive set, tied to the field clientCode.
             using (var conn = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
@@ -195,10 +199,12 @@ namespace IxvaVia.Screens
                     // IsActive = 1.
                     cmd.Parameters.AddWithValue("@IsActive", true); // ou false si vous souhaitez que le véhicule soit inactif par défaut
                     cmd.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erreur lors de l'insertion du véhicule : " + ex.Message, "Erreur d'insertion", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
                 finally
                 {
@@ -282,9 +288,9 @@ namespace IxvaVia.Screens
         private void btnReturn_Click(object sender, RoutedEventArgs e)
         {
             Frm_ClientsVehicles clientsVehiclesWindow = new Frm_ClientsVehicles(clientCode);
-            // Hidden rather than closed before the list opens as a dialog, so this window stays
-            // alive until the list is closed.
-            this.Hide();
+            // Closed before the list opens as a dialog, as the trailer form does, so no hidden
+            // window is left behind.
+            this.Close();
             clientsVehiclesWindow.ShowDialog();
         }
     }

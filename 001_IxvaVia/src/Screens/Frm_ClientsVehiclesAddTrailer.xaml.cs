@@ -107,11 +107,15 @@ namespace IxvaVia.Screens
                 string nbAxle = nbAxleTxtBx.Text.Trim();
                 string nbAxleComb = nbAxleCombTxtBx.Text.Trim();
 
-                InsertVehicleForClient(unit, locateur, sousTraitant, serialNo, year, make, model,
-                    equipType, plaque, masseNette, nbAxle, nbAxleComb);
+                if (!InsertVehicleForClient(unit, locateur, sousTraitant, serialNo, year, make, model,
+                    equipType, plaque, masseNette, nbAxle, nbAxleComb))
+                {
+                    return;
+                }
 
-                // Success is reported once InsertVehicleForClient returns without throwing. The
-                // vehicle list is then opened as a non-modal window.
+                // Success is reported once InsertVehicleForClient has saved the row; on failure it
+                // has shown the error and the form keeps its input. The vehicle list is then
+                // opened as a non-modal window.
                 MessageBox.Show("Véhicule ajouté avec succès!", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
                 ClearInputFields();
                 Frm_ClientsVehicles frm = new Frm_ClientsVehicles(clientCode);
@@ -125,7 +129,7 @@ namespace IxvaVia.Screens
             }
         }
 
-        private void InsertVehicleForClient(string unit, string locateur, string sousTraitant, string serialNo, string year,
+        private bool InsertVehicleForClient(string unit, string locateur, string sousTraitant, string serialNo, string year,
             string make, string model, string equipType, string plaque, string masseNette, string nbAxle, string nbAxleComb)
         {
             using (MySqlConnection connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
@@ -161,10 +165,12 @@ namespace IxvaVia.Screens
                     cmd.Parameters.AddWithValue("@IsActive", true);
 
                     cmd.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erreur lors de l'insertion du véhicule : " + ex.Message, "Erreur d'insertion", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
                 finally
                 {

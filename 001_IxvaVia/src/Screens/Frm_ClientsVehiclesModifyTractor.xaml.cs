@@ -126,7 +126,10 @@ namespace IxvaVia.Screens
                 string grMasse = grMasseTxtBx.Text;
                 string debutServ = debutServTxtBx.Text;
                 string finServ = finServTxtBx.Text;
-                UpdateVehicleForClient(id, unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb, noParc, grMasse, debutServ, finServ);
+                if (!UpdateVehicleForClient(id, unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb, noParc, grMasse, debutServ, finServ))
+                {
+                    return;
+                }
                 MessageBox.Show("L'unité a bien été modifié.");
                 Frm_ClientsVehicles frm_ClientsVehicles = new Frm_ClientsVehicles(clientCode);
                 frm_ClientsVehicles.ShowDialog();
@@ -141,9 +144,9 @@ namespace IxvaVia.Screens
         /// <summary>
         /// Always stores the type "Tractor" and sets IsActive to true. Every value is passed as
         /// text and left to MySQL to convert to the column types. Errors are shown here and not
-        /// rethrown.
+        /// rethrown; false then tells the caller that nothing was saved.
         /// </summary>
-        private void UpdateVehicleForClient(int id, string unit, string locateur, string sousTraitant, string serialNo, string year, string make,
+        private bool UpdateVehicleForClient(int id, string unit, string locateur, string sousTraitant, string serialNo, string year, string make,
                                                string model, string equipType, string plaque, string state, string masseNette,
                                                string nbAxle, string nbAxleComb, string noParc, string grMasse,
                                                string debutServ, string finServ)
@@ -197,10 +200,12 @@ namespace IxvaVia.Screens
                     command.Parameters.AddWithValue("@IsActive", true);
                     command.Parameters.AddWithValue("@Id", id);
                     command.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erreur lors de la mise à jour du véhicule : " + ex.Message, "Erreur de mise à jour", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
                 finally
                 {
@@ -341,6 +346,11 @@ namespace IxvaVia.Screens
                                                                                                 + ". Voulez-vous le modifier?", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
                             var input = Microsoft.VisualBasic.Interaction.InputBox("Entrez le nom souhaité pour le fichier:", "Nom du fichier", System.IO.Path.GetFileName(sourceFile));
+                            // InputBox gives an empty string when it is cancelled: nothing is filed.
+                            if (string.IsNullOrEmpty(input))
+                            {
+                                return;
+                            }
                             // This path must match the temp folder in SaveTractorIRP, which moves
                             // whatever it finds there.
                             string tempDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CylaLio", "Permis_TEMP");
@@ -410,9 +420,11 @@ namespace IxvaVia.Screens
         }
 
         /// <summary>
-        /// Counts rows of permits_contract_documents whose contractDBDocName begins with baseName,
-        /// since the '%' is appended here. On a database error the message is shown and 0 is
-        /// returned, so the next suffix becomes 1.
+        /// Returns the highest N among the clientIRPDoc names, where AddDocumentToDatabase writes
+        /// the filed name, that begin with baseName, since the '%' is appended here. A vehicle's
+        /// name is overwritten when it files again, so a count of rows could give a number still in
+        /// use. With no such name, or on a database error (the message is shown), 0 is returned,
+        /// so the next suffix becomes 1.
         /// </summary>
         private int GetDocumentIncrement(string baseName)
         {
@@ -424,7 +436,8 @@ namespace IxvaVia.Screens
                 try
                 {
                     conn.Open();
-                    var cmd = new MySqlCommand("SELECT COUNT(*) FROM permits_contract_documents WHERE contractDBDocName LIKE @BaseName", conn);
+                    var cmd = new MySqlCommand("SELECT COALESCE(MAX(CAST(SUBSTRING(clientIRPDoc, CHAR_LENGTH(@Prefix) + 1) AS UNSIGNED)), 0) FROM clients_vehicles WHERE clientIRPDoc LIKE @BaseName", conn);
+                    cmd.Parameters.AddWithValue("@Prefix", baseName);
                     cmd.Parameters.AddWithValue("@BaseName", baseName + "%");
                     increment = Convert.ToInt32(cmd.ExecuteScalar());
                 }
@@ -439,9 +452,9 @@ namespace IxvaVia.Screens
 
         /// <summary>
         /// Builds the stored name as clientCode-yyyyMMdd-N followed by the extension. N is one more
-        /// than the number of names in permits_contract_documents that already start with that
-        /// prefix. For client code C01, two matching rows and ".pdf", the result is
-        /// "C01-yyyyMMdd-3.pdf", with the day's digits in place of yyyyMMdd.
+        /// than the highest N of the IRP documents in clients_vehicles that already start with that
+        /// prefix. For client code C01, a highest stored "C01-yyyyMMdd-2.pdf" and ".pdf", the
+        /// result is "C01-yyyyMMdd-3.pdf", with the day's digits in place of yyyyMMdd.
         /// </summary>
         private string FormatDBDocName(string docName, string createdBy, DateTime docDate, string fileExtension, string clientCode)
         {
@@ -458,12 +471,13 @@ namespace IxvaVia.Screens
 
         /// <summary>
         /// Writes docName, the name the file now has on disk, into clientIRPDoc, and the field
-        /// fileName into clientIRPDocName. The row is matched by the unit as currently typed plus
-        /// the client code, not by id. Each call overwrites the previous document, so when several
-        /// files are filed in one pass, the last one remains. The double-click handler rebuilds the
-        /// path from clientIRPDoc, so that column must keep the on-disk name.
+        /// fileName into clientIRPDocName. The row is matched by this window's vehicle id, so an
+        /// unsaved edit of the unit does not move the document to another row. Each call overwrites
+        /// the previous document, so when several files are filed in one pass, the last one
+        /// remains. The double-click handler rebuilds the path from clientIRPDoc, so that column
+        /// must keep the on-disk name. Returns false when the update failed.
         /// </summary>
-        private void AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
+        private bool AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
         {
             using (var conn = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
             {
@@ -483,20 +497,22 @@ namespace IxvaVia.Screens
                     var cmd = new MySqlCommand(@"UPDATE clients_vehicles 
                                   SET clientIRPDoc = @formattedDBDocName, 
                                       clientIRPDocName = @clientChoosenName 
-                                  WHERE ClientVehicleUnit = @vehicleUnit AND ClientCode = @clientCode", conn);
+                                  WHERE id = @id AND ClientCode = @clientCode", conn);
 
                     cmd.Parameters.AddWithValue("@formattedDBDocName", docName);
 
-                    cmd.Parameters.AddWithValue("@vehicleUnit", unitTxtBx.Text);
+                    cmd.Parameters.AddWithValue("@id", id);
                     cmd.Parameters.AddWithValue("@clientCode", clientCode);
                     cmd.Parameters.AddWithValue("@clientChoosenName", fileName);
 
                     // Exécuter la requête
                     cmd.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erreur lors de l'ajout du document à la base de données : " + ex.Message, "Erreur de base de données", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
             }
         }
@@ -576,9 +592,9 @@ namespace IxvaVia.Screens
         /// <summary>
         /// Moves each file in the temp folder into the client's folder on the shared drive and
         /// records it through AddDocumentToDatabase. An exception from deleting or moving stops the
-        /// loop: files already moved stay moved, and the rest stay in the temp folder. Database
-        /// errors are caught inside AddDocumentToDatabase and do not stop the loop. The success
-        /// message also appears when the temp folder was empty.
+        /// loop: files already moved stay moved, and the rest stay in the temp folder. A database
+        /// error, shown by AddDocumentToDatabase, puts that file back in the temp folder and stops
+        /// the loop. The success message also appears when the temp folder was empty.
         /// </summary>
         private void SaveTractorIRP()
         {
@@ -629,8 +645,14 @@ namespace IxvaVia.Screens
                     // Déplacer le fichier vers le répertoire de destination
                     File.Move(file, destinationFile);
 
-                    // Ajouter l'enregistrement dans la base de données avec l'extension du fichier
-                    AddDocumentToDatabase(fileDBDocName, destinationFile, DateTime.Now, createdBy);
+                    // Ajouter l'enregistrement dans la base de données avec l'extension du fichier.
+                    // When that fails, the file goes back to the temp folder and no success is
+                    // shown.
+                    if (!AddDocumentToDatabase(fileDBDocName, destinationFile, DateTime.Now, createdBy))
+                    {
+                        File.Move(destinationFile, file);
+                        return;
+                    }
                 }
 
                 MessageBox.Show("Fichier(s) déplacé(s) et enregistré(s) dans la base de données avec succès!");

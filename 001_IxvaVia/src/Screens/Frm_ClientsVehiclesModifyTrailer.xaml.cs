@@ -134,8 +134,12 @@ namespace IxvaVia.Screens
                 string nbAxle = nbAxleTxtBx.Text;
                 string nbAxleComb = nbAxleCombTxtBx.Text;
 
-                // Call the method to update the vehicle for the client
-                UpdateVehicleForClient(id, unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb);
+                // Call the method to update the vehicle for the client. When it fails, the error
+                // has been shown and the form stays open.
+                if (!UpdateVehicleForClient(id, unit, locateur, sousTraitant, serialNo, year, make, model, equipType, plaque, state, masseNette, nbAxle, nbAxleComb))
+                {
+                    return;
+                }
                 MessageBox.Show("L'unité a bien été modifié.");
                 Frm_ClientsVehicles clientVehicles = new Frm_ClientsVehicles(clientCode);
                 // ShowDialog blocks, so this window stays open behind the vehicle list and closes
@@ -150,9 +154,9 @@ namespace IxvaVia.Screens
         }
         /// <summary>
         /// Overwrites every editable column of the row with the given values. An id matching no row
-        /// updates nothing and raises no error.
+        /// updates nothing and raises no error. Returns false when the update failed.
         /// </summary>
-        private void UpdateVehicleForClient(int id, string unit, string locateur, string sousTraitant, string serialNo, string year, string make, string model, string equipType, string plaque, string state, string masseNette, string nbAxle, string nbAxleComb)
+        private bool UpdateVehicleForClient(int id, string unit, string locateur, string sousTraitant, string serialNo, string year, string make, string model, string equipType, string plaque, string state, string masseNette, string nbAxle, string nbAxleComb)
         {
             using (var connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
             {
@@ -187,6 +191,7 @@ namespace IxvaVia.Screens
 
                     // Exécuter la requête
                     command.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -194,6 +199,7 @@ namespace IxvaVia.Screens
                                      "Erreur de mise à jour",
                                      MessageBoxButton.OK,
                                      MessageBoxImage.Error);
+                    return false;
                 }
                 finally
                 {
