@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,6 +19,10 @@ namespace IxvaVia.Screens
 
         // Variable pour vérifier si la navigation se fait depuis les clients
         bool NavCheck = General.NavChecker.NavigationPermits.NavFromClients;
+
+        // The files this window put in the shared temp folder. Save files only these, so what
+        // other permits or other users left there stays out of this permit.
+        private readonly HashSet<string> droppedFiles = new HashSet<string>();
 
         // Constructeur de la classe Frm_PermitsAdd
         public Frm_PermitsAdd()
@@ -214,7 +219,7 @@ namespace IxvaVia.Screens
 
         /// <summary>
         /// Goes back to the client edit screen for the client held in ClientsSettings when the
-        /// permit window was opened from it, otherwise hides the window and opens the permit list.
+        /// permit window was opened from it, otherwise closes the window and opens the permit list.
         /// Frm_PermitsModify goes back the same way.
         /// </summary>
         internal static void ReturnAfterSave(Window permitWindow, bool fromClients)
@@ -228,7 +233,7 @@ namespace IxvaVia.Screens
             else
             {
                 Frm_PermitsLists permitsList = new Frm_PermitsLists();
-                permitWindow.Hide();
+                permitWindow.Close();
                 permitsList.ShowDialog();
             }
         }
@@ -273,8 +278,8 @@ namespace IxvaVia.Screens
             // Déclaration et initialisation d'une instance de Frm_PermitsLists
             Frm_PermitsLists PermitsLists = new Frm_PermitsLists();
 
-            // Cache la fenêtre actuelle
-            this.Hide();
+            // Ferme la fenêtre actuelle, pour qu'aucune fenêtre cachée ne s'accumule
+            this.Close();
 
             // Affiche la liste des permis
             PermitsLists.ShowDialog();
@@ -295,9 +300,11 @@ namespace IxvaVia.Screens
                 DateTime startDateValue = dtpStartDate.Value.Value;
                 int daysToAdd;
                 // TryParse accepts a sign, so a negative count moves the end date back. These are
-                // calendar days: 10 days after the 5th of a month is the 15th. A count that goes
-                // past year 9999 makes AddDays throw.
-                if (int.TryParse(permitsTimeDaysTxtBx.Text, out daysToAdd))
+                // calendar days: 10 days after the 5th of a month is the 15th. A count that would
+                // go past year 9999 or before year 1 clears the end date, like a non-number.
+                if (int.TryParse(permitsTimeDaysTxtBx.Text, out daysToAdd)
+                    && daysToAdd <= (DateTime.MaxValue - startDateValue).TotalDays
+                    && -daysToAdd <= (startDateValue - DateTime.MinValue).TotalDays)
                 {
                     // Ajouter les jours spécifiés à la date de début et afficher le résultat dans dtpEndDate
                     DateTime newEndDate = startDateValue.AddDays(daysToAdd);
@@ -360,6 +367,11 @@ namespace IxvaVia.Screens
                         {
                             // Demander le nouveau nom du fichier
                             var newFileName = Microsoft.VisualBasic.Interaction.InputBox("Entrez le nom souhaité pour le fichier:", "Nom du fichier", System.IO.Path.GetFileName(filePath));
+                            // InputBox gives an empty string when it is cancelled: nothing is kept.
+                            if (string.IsNullOrEmpty(newFileName))
+                            {
+                                return;
+                            }
 
                             // Drops wait in this folder until Save moves them into the client's
                             // folder. The folder is created on first use.
@@ -371,16 +383,18 @@ namespace IxvaVia.Screens
 
                             try
                             {
-                                // **Formater le nom du fichier comme prévu**
-                                string permitNumber = permitNumberTxtBx.Text; // Le numéro du permis
-                                string clientCode = codeClientTxtBx.Text; // Le code du client
-                                string formattedFileName = FormatDBDocName(newFileName, createdBy, DateTime.Now, permitNumber, fileExtension, clientCode);
+                                // The copy waits under the chosen name, with the dropped file's
+                                // extension: Save records that name and gives the file its
+                                // formatted one. The database count only grows at Save, so a
+                                // formatted name here would be the same for every drop.
+                                string tempFileName = System.IO.Path.GetFileNameWithoutExtension(newFileName) + fileExtension;
 
                                 // Construire le chemin de destination pour le fichier déplacé
-                                string destinationFilePath = System.IO.Path.Combine(tempDirectory, formattedFileName);
+                                string destinationFilePath = System.IO.Path.Combine(tempDirectory, tempFileName);
 
                                 // Déplacer le fichier déposé vers le dossier temporaire sans le supprimer
                                 System.IO.File.Copy(filePath, destinationFilePath, true);
+                                droppedFiles.Add(destinationFilePath);
 
                                 // Nothing is written to the database at this point, and the grid
                                 // is not updated.
@@ -403,16 +417,18 @@ namespace IxvaVia.Screens
 
                             try
                             {
-                                // **Formater le nom du fichier comme prévu**
-                                string permitNumber = permitNumberTxtBx.Text; // Le numéro du permis
-                                string clientCode = codeClientTxtBx.Text; // Le code du client
-                                string formattedFileName = FormatDBDocName(newFileName, createdBy, DateTime.Now, permitNumber, fileExtension, clientCode);
+                                // The copy waits under the chosen name, with the dropped file's
+                                // extension: Save records that name and gives the file its
+                                // formatted one. The database count only grows at Save, so a
+                                // formatted name here would be the same for every drop.
+                                string tempFileName = System.IO.Path.GetFileNameWithoutExtension(newFileName) + fileExtension;
 
                                 // Construire le chemin de destination pour le fichier déplacé
-                                string destinationFilePath = System.IO.Path.Combine(tempDirectory, formattedFileName);
+                                string destinationFilePath = System.IO.Path.Combine(tempDirectory, tempFileName);
 
                                 // Déplacer le fichier déposé vers le dossier temporaire sans le supprimer
                                 System.IO.File.Copy(filePath, destinationFilePath, true);
+                                droppedFiles.Add(destinationFilePath);
 
                                 System.Windows.MessageBox.Show($"Fichier déplacé dans le dossier temporaire. Cliquez sur 'Sauvegarder' pour le déplacer dans le dossier final.");
                             }
@@ -426,8 +442,8 @@ namespace IxvaVia.Screens
             }
         }
 
-        // Méthode pour ajouter un document à la base de données
-        private void AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
+        // Méthode pour ajouter un document à la base de données; false quand l'ajout a échoué
+        private bool AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
         {
             // Permit number, client code and client name come from the form at call time, not from
             // the arguments.
@@ -466,11 +482,13 @@ namespace IxvaVia.Screens
                     command.Parameters.AddWithValue("@ContractNumber", permitNumberTxtBx.Text);
 
                     command.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show($"Erreur lors de l'ajout du document à la base de données : {ex.Message}",
                                     "Erreur de base de données", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
             }
         }
@@ -565,9 +583,32 @@ namespace IxvaVia.Screens
         // Méthode pour enregistrer les nouvelles données du permis dans la base de données MySQL
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
+            // Les informations du contrat
+            string codeClientSelected = codeClientTxtBx.Text;
+            string clientNameSelected = clientNameCbx.SelectedItem?.ToString();
+            string stateSelected = contractStateCbx.SelectedItem?.ToString();
+            string typeSelected = contractPermitTypeCbx.SelectedItem?.ToString();
+            string numberPermit = permitNumberTxtBx.Text;
+            string timePermit = permitsTimeDaysTxtBx.Text;
+            // GetValueOrDefault is safe here, because the check below rejects missing dates before
+            // they are used.
+            DateTime dateFrom = dtpStartDate.Value.GetValueOrDefault();
+            DateTime dateTo = dtpEndDate.Value.GetValueOrDefault();
+            bool renewChecked = contractRenewChkBx.IsChecked.GetValueOrDefault();
+            bool isActive = true;
+
+            // Checked before any file is moved, so a refused save leaves the dropped files waiting.
+            // Only the client code, the client name and both dates are required. State, type,
+            // permit number and day count may still be empty or null.
+            if (string.IsNullOrEmpty(codeClientSelected) || string.IsNullOrEmpty(clientNameSelected)
+                || !dtpStartDate.Value.HasValue || !dtpEndDate.Value.HasValue)
+            {
+                MessageBox.Show("Veuillez remplir tous les champs du contrat.");
+                return;
+            }
+
             // Déplacer les fichiers temporaires après vérification des informations du contrat
             string permisDirectory = @"F:\CylaLio\Permis";
-            string tempPermisDirectory = @"F:\CylaLio\TempPermis";
 
             try
             {
@@ -584,9 +625,8 @@ namespace IxvaVia.Screens
                     System.IO.Directory.CreateDirectory(clientDirectory);
                 }
 
-                // Déplacer tous les fichiers depuis TempPermis vers Permis
-                string[] tempFiles = System.IO.Directory.GetFiles(tempPermisDirectory);
-                foreach (var tempFilePath in tempFiles)
+                // Déplacer les fichiers déposés dans cette fenêtre depuis TempPermis vers Permis
+                foreach (var tempFilePath in new List<string>(droppedFiles))
                 {
                     string fileExtension = System.IO.Path.GetExtension(tempFilePath);
                     string originalFileName = System.IO.Path.GetFileNameWithoutExtension(tempFilePath);
@@ -597,8 +637,15 @@ namespace IxvaVia.Screens
                     // Déplacer le fichier
                     System.IO.File.Move(tempFilePath, destinationFilePath);
 
-                    // Ajouter les informations du document à la base de données après le déplacement réussi
-                    AddDocumentToDatabase(originalFileName, destinationFilePath, DateTime.Now, createdBy);
+                    // Ajouter les informations du document à la base de données après le déplacement réussi.
+                    // When that fails, the file goes back to wait in the temp folder and neither
+                    // success shown nor the contract saved.
+                    if (!AddDocumentToDatabase(originalFileName, destinationFilePath, DateTime.Now, createdBy))
+                    {
+                        System.IO.File.Move(destinationFilePath, tempFilePath);
+                        return;
+                    }
+                    droppedFiles.Remove(tempFilePath);
                 }
 
                 // Message de succès après l'ajout du fichier et la mise à jour de la base de données
@@ -610,29 +657,6 @@ namespace IxvaVia.Screens
             }
 
             // À partir d'ici le code continue avec l'enregistrement du contrat
-
-            // Les informations du contrat
-            string codeClientSelected = codeClientTxtBx.Text;
-            string clientNameSelected = clientNameCbx.SelectedItem?.ToString();
-            string stateSelected = contractStateCbx.SelectedItem?.ToString();
-            string typeSelected = contractPermitTypeCbx.SelectedItem?.ToString();
-            string numberPermit = permitNumberTxtBx.Text;
-            string timePermit = permitsTimeDaysTxtBx.Text;
-            // GetValueOrDefault is safe here, because the check below rejects missing dates before
-            // they are used.
-            DateTime dateFrom = dtpStartDate.Value.GetValueOrDefault();
-            DateTime dateTo = dtpEndDate.Value.GetValueOrDefault();
-            bool renewChecked = contractRenewChkBx.IsChecked.GetValueOrDefault();
-            bool isActive = true;
-
-            // Only the client code, the client name and both dates are required. State, type,
-            // permit number and day count may still be empty or null.
-            if (string.IsNullOrEmpty(codeClientSelected) || string.IsNullOrEmpty(clientNameSelected)
-                || !dtpStartDate.Value.HasValue || !dtpEndDate.Value.HasValue)
-            {
-                MessageBox.Show("Veuillez remplir tous les champs du contrat.");
-                return;
-            }
 
             string connectionString = _configuration.GetConnectionString("LocalDb");
 

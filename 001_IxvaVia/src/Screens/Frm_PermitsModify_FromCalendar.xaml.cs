@@ -239,7 +239,7 @@ namespace IxvaVia.Screens
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             Frm_ClientsCalendar frmClientsCalendar = new Frm_ClientsCalendar();
-            this.Hide();
+            this.Close();
 
             frmClientsCalendar.Show();
         }
@@ -288,10 +288,10 @@ namespace IxvaVia.Screens
         protected virtual void ReturnToCalendar()
         {
             Frm_ClientsCalendar frmClientsCalendar = new Frm_ClientsCalendar();
-            this.Hide();
+            this.Close();
 
-            // ShowDialog blocks here until the calendar closes. This window is only hidden and
-            // stays in memory.
+            // ShowDialog blocks here until the calendar closes. This window is closed first, so
+            // repeated returns leave no hidden windows behind.
             frmClientsCalendar.ShowDialog();
         }
 
@@ -306,8 +306,11 @@ namespace IxvaVia.Screens
             {
                 DateTime contractDateFrom = dtpStartDate.Value.Value;
 
-                // Essayer de convertir contractTime en entier
-                if (int.TryParse(permitsTimeDaysTxtBx.Text, out int days))
+                // Essayer de convertir contractTime en entier. A count that would go past year 9999
+                // or before year 1 clears the end date, like a non-number.
+                if (int.TryParse(permitsTimeDaysTxtBx.Text, out int days)
+                    && days <= (DateTime.MaxValue - contractDateFrom).TotalDays
+                    && -days <= (contractDateFrom - DateTime.MinValue).TotalDays)
                 {
                     // Ajouter le nombre de jours à contractDateFrom
                     DateTime contractDateTo = contractDateFrom.AddDays(days);
@@ -351,7 +354,10 @@ namespace IxvaVia.Screens
             }
         }
 
-        private void AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
+        /// <summary>
+        /// Returns false when nothing was recorded; the reason has then been shown.
+        /// </summary>
+        private bool AddDocumentToDatabase(string docName, string docLoc, DateTime docDate, string createdBy)
         {
             using (MySqlConnection connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
             {
@@ -364,7 +370,7 @@ namespace IxvaVia.Screens
                     if (string.IsNullOrEmpty(permitNumberTxtBx.Text) || string.IsNullOrEmpty(codeClientTxtBx.Text))
                     {
                         MessageBox.Show("Veuillez remplir les champs Permit Number et Client Code.");
-                        return;
+                        return false;
                     }
                     else
                     {
@@ -398,17 +404,18 @@ namespace IxvaVia.Screens
                         cmd.Parameters.AddWithValue("@contractNumber", contractNumber);
 
                         cmd.ExecuteNonQuery();
-                        MessageBox.Show("Fichier déplacé et enregistré dans la base de données avec succès!");
 
                         // This reloads with the code and number from the boxes, which may differ
                         // from the pair given to the constructor.
                         LoadDocuments(permitNumber, clientCode);
+                        return true;
                     }
 
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erreur lors de l'ajout du document à la base de données : " + ex.Message, "Erreur de base de données", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
             }
         }
@@ -446,6 +453,11 @@ namespace IxvaVia.Screens
 
                         // Afficher l'InputBox et obtenir le nom du fichier saisi
                         string docName = Microsoft.VisualBasic.Interaction.InputBox("Entrez le nom souhaité pour le fichier:", title, defaultName, xPos, yPos);
+                        // InputBox gives an empty string when it is cancelled: nothing is filed.
+                        if (string.IsNullOrEmpty(docName))
+                        {
+                            return;
+                        }
 
                         string permitNumber = permitNumberTxtBx.Text;
                         string clientCode = codeClientTxtBx.Text;
@@ -467,8 +479,13 @@ namespace IxvaVia.Screens
                             // Construire le chemin complet du fichier cible
                             string destinationPath = Path.Combine(targetDirectory, formattedFileName);
 
-                            // Ajouter le document à la base de données
-                            AddDocumentToDatabase(docName, destinationPath, DateTime.Now, createdBy);
+                            // Ajouter le document à la base de données. Without its row, the copy
+                            // is removed again and no success is shown.
+                            if (!AddDocumentToDatabase(docName, destinationPath, DateTime.Now, createdBy))
+                            {
+                                File.Delete(destinationPath);
+                                return;
+                            }
 
                             // Afficher un message de succès
                             MessageBox.Show("Fichier déplacé et enregistré dans la base de données avec succès!");
