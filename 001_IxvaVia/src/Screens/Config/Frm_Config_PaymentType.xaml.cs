@@ -227,7 +227,17 @@ namespace IxvaVia.Screens.Config
             // Obtenir la chaîne de connexion à partir du fichier appsettings.json
             string connectionString = _configuration.GetConnectionString("LocalDb");
 
+            // The name is checked as on add, and a cleared selection updates nothing.
             var selectedRow = sfDataGrid.SelectedItem as DataRowView;
+            if (!ValidateFields())
+            {
+                return;
+            }
+            if (selectedRow == null)
+            {
+                MessageBox.Show("Veuillez sélectionner un type de paiement à modifier.", "Sélection requise", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             int selectedId = Convert.ToInt32(selectedRow["id"]);
 
             // Créer une connexion MySQL
