@@ -25,7 +25,7 @@ namespace IxvaVia.Screens
         /// <summary>
         /// These fields copy ClientsSettings once, when the window is built; later changes to
         /// ClientsSettings don't reach them. The queries below read ClientsSettings.Id directly
-        /// instead of clientId.
+        /// instead of clientId, except the NEQ check.
         /// </summary>
         private string clientName = ClientsSettings.clientName;
         private string clientCode = ClientsSettings.clientCode;
@@ -80,6 +80,8 @@ namespace IxvaVia.Screens
             Fnc_Global.InitializeConfiguration();
             _configuration = Fnc_Global.Configuration;
             btnUpdate.Content = AppUtils.ButtonModifyContent;
+            // The client's own row, which the NEQ check leaves out; 0 when adding.
+            clientId = transportTypesClientId;
             LoadTransportTypeCbx(transportTypesClientId);
             LoadPaymentTypeCbx();
             LoadPaymentTermCbx();
@@ -626,8 +628,9 @@ namespace IxvaVia.Screens
                         this.Hide();
                         _ClientsVehicles.ShowDialog();
                         // Runs after the vehicles dialog closes. It replaces any unsaved edits in
-                        // the fields with the stored values.
+                        // the fields with the stored values, and shows this window again.
                         LoadClientData();
+                        this.Show();
                     }
                     else
                     {
@@ -653,12 +656,13 @@ namespace IxvaVia.Screens
                 try
                 {
                     connection.Open();
-                    MySqlCommand cmd = new MySqlCommand("SELECT clientNEQ FROM clients WHERE clientNEQ = @neq", connection);
+                    MySqlCommand cmd = new MySqlCommand("SELECT clientNEQ FROM clients WHERE clientNEQ = @neq AND id <> @id", connection);
                     cmd.Parameters.AddWithValue("@neq", clientNEQTxtBx.Text);
+                    cmd.Parameters.AddWithValue("@id", clientId);
 
                     object result = cmd.ExecuteScalar();
-                    // The WHERE clause never matches NULL, so any non-null result means a row with
-                    // that NEQ exists.
+                    // The WHERE clause never matches NULL, so any non-null result means another
+                    // client's row with that NEQ exists.
                     if (result != null)
                     {
                         neqLayout.HasError = true;
