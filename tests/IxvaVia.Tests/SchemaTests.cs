@@ -94,6 +94,11 @@ namespace IxvaVia.Tests
                 ("@ClientCode", "C12"), ("@contractNumber", "P7"));
             Assert.Equal("Transports Gagnon", Scalar("SELECT contractClientName FROM permits_contract_documents WHERE contractNumber = 'P7'"));
 
+            // A ten-digit NEQ, sent as the text of Frm_ClientsModify's box, is kept whole.
+            Execute(connectionString, "INSERT INTO clients (clientName, clientCode, clientNEQ) VALUES (@clientName, @clientCode, @clientNEQ)",
+                ("@clientName", "Transports Gagnon"), ("@clientCode", "C12"), ("@clientNEQ", "3368712345"));
+            Assert.Equal(3368712345L, Convert.ToInt64(Scalar("SELECT clientNEQ FROM clients WHERE clientCode = 'C12'")));
+
             RunSchemaClasses();
 
             Assert.Equal(expectedColumnCounts, ColumnCounts());

@@ -35,7 +35,7 @@ namespace IxvaVia.Screens
         private string clientSecondContactEmail = Clients.ClientsSettings.clientSecondContactEmail;
         private string clientFaxPhone = Clients.ClientsSettings.clientFaxPhone;
         private string clientOtherPhone = Clients.ClientsSettings.clientOtherPhone;
-        private int? clientNEQ = Clients.ClientsSettings.clientNEQ;
+        private long? clientNEQ = Clients.ClientsSettings.clientNEQ;
         private string clientPostalCode = Clients.ClientsSettings.clientPostalCode;
         private string clientComments = Clients.ClientsSettings.clientComments;
         private string clientCDL = Clients.ClientsSettings.clientCDL;
@@ -290,9 +290,9 @@ namespace IxvaVia.Screens
                             this.clientSecondContactEmail = reader["clientSecondContactEmail"].ToString();
                             this.clientFaxPhone = reader["clientFaxPhone"].ToString();
                             this.clientOtherPhone = reader["clientOtherPhone"].ToString();
-                            // Handled separately because Convert.ToInt32 throws on DBNull; a NULL
-                            // NEQ stays null.
-                            this.clientNEQ = reader["clientNEQ"] == DBNull.Value ? (int?)null : Convert.ToInt32(reader["clientNEQ"]);
+                            // Handled separately because Convert.ToInt64 throws on DBNull; a NULL
+                            // NEQ stays null. A ten-digit NEQ does not fit in an int.
+                            this.clientNEQ = reader["clientNEQ"] == DBNull.Value ? (long?)null : Convert.ToInt64(reader["clientNEQ"]);
                             this.clientPostalCode = reader["clientPostalCode"].ToString();
                             this.clientComments = reader["clientComments"].ToString();
                             this.clientCDL = reader["clientCDL"].ToString();

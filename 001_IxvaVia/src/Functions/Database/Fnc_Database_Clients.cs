@@ -42,7 +42,7 @@ namespace IxvaVia.Functions.Database
                         ("clientSecondContactEmail", "VARCHAR(500)"),
                         ("clientFaxPhone", "VARCHAR(500)"),
                         ("clientOtherPhone", "VARCHAR(500)"),
-                        ("clientNEQ", "INT"),
+                        ("clientNEQ", "BIGINT"),
                         ("clientPostalCode", "VARCHAR(500)"),
                         ("clientComments", "VARCHAR(500)"),
                         ("clientCDL", "VARCHAR(30)"),
