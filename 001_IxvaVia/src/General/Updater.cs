@@ -88,11 +88,22 @@ namespace IxvaVia.General
                             {
                                 FileName = "msiexec.exe",
                                 Arguments = $"/i \"{msiFilePath}\" /qn REINSTALL=ALL REINSTALLMODE=vomus",
-                                UseShellExecute = false,
+                                // The verb is only honoured through the shell. /qn already
+                                // keeps the install without a window.
+                                UseShellExecute = true,
                                 CreateNoWindow = true,
                                 Verb = "runas" // Exécuter en tant qu'administrateur
                             };
-                            Process.Start(installStartInfo)?.WaitForExit();
+                            Process install = Process.Start(installStartInfo);
+                            install.WaitForExit();
+
+                            // The old version is already gone: a failed install is reported
+                            // rather than shutting down as if the update had succeeded.
+                            if (install.ExitCode != 0)
+                            {
+                                MessageBox.Show("L'installation de la nouvelle version a échoué (code " + install.ExitCode + "). Veuillez réinstaller l'application.");
+                                return;
+                            }
 
                             Application.Current.Shutdown();
                         }
