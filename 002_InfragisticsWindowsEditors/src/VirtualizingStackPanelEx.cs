@@ -19,9 +19,10 @@ namespace Infragistics.Windows.Editors
 
             if (!CoreUtilities.AreClose(oldViewport, newViewport))
             {
-                // The visual parent is invalidated only when it is not already awaiting measure,
-                // so a viewport change reaches it once per measure pass.
-                UIElement scrollOwner = VisualTreeHelper.GetParent(this) as UIElement;
+                // The scroll owner, not the immediate visual parent (the items presenter of a list),
+                // is invalidated, and only when it is not already awaiting measure, so a viewport
+                // change reaches it once per measure pass.
+                UIElement scrollOwner = this.ScrollOwner;
 
                 if (scrollOwner != null &&
                     scrollOwner.IsMeasureValid == true)
