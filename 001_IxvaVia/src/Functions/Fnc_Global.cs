@@ -46,6 +46,12 @@ namespace IxvaVia.Functions
             {
                 System.Windows.MessageBox.Show("Erreur lors du chargement du fichier appsettings.json : " + ex.ToString(),
                                   "Erreur de chargement", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                // Sans configuration, aucune connexion à la base n'est possible : l'application s'arrête.
+                if (Configuration == null)
+                {
+                    Environment.Exit(1);
+                }
             }
         }
 

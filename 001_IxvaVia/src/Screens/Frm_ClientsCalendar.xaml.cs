@@ -320,7 +320,11 @@ namespace IxvaVia.Screens
 
         private void calendarAPClients_GotFocus(object sender, RoutedEventArgs e)
         {
-            calendarAPClients.DisplayDate = currentCalendarDate; // Set the calendar display date
+            // As in OnActivated, the calendar keeps its own date until one has been saved.
+            if (this.currentCalendarDate != default(DateTime))
+            {
+                calendarAPClients.DisplayDate = currentCalendarDate; // Set the calendar display date
+            }
         }
     }
 }

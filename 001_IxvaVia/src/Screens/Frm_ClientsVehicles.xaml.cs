@@ -140,6 +140,7 @@ namespace IxvaVia.Screens
                                 ClientVehicleGrossMass = reader["ClientVehicleGrossMass"].ToString(),
                                 ClientVehicleServiceStart = reader["ClientVehicleServiceStart"].ToString(),
                                 ClientVehicleServiceEnd = reader["ClientVehicleServiceEnd"].ToString(),
+                                IsActive = Convert.ToBoolean(reader["IsActive"]),
                             };
 
                             vehicles.Add(vehicle);

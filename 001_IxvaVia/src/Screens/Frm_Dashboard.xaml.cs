@@ -109,7 +109,7 @@ namespace IxvaVia.Screens
         {
             SPdashPermits.Visibility = Visibility.Collapsed;
             SPdashPrincipal.Visibility = Visibility.Visible;
-            btnReturnClients.Visibility = Visibility.Hidden;
+            btnReturnPermits.Visibility = Visibility.Hidden;
         }
         #endregion Permits
         #region Config
@@ -127,8 +127,16 @@ namespace IxvaVia.Screens
         #region permitsContracts
         private void dashPermits_GenerateExcel_Click(object sender, RoutedEventArgs e)
         {
-            GenerateExcel();
-                     
+            // A database or file error, such as a missing F: drive, is shown instead of ending
+            // the application.
+            try
+            {
+                GenerateExcel();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Erreur lors de la génération du fichier Excel : " + ex.Message, "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         #endregion
         #region Excel

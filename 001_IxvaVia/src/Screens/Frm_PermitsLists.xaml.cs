@@ -244,9 +244,15 @@ namespace IxvaVia.Screens
                                 // message.
                                 if (cmd.ExecuteNonQuery() > 0)
                                 {
-                                    // FillGrid reloads active rows only, even while inactiveChkBx
-                                    // is checked.
-                                    FillGrid(); // Mettre à jour la grille ou la source de données
+                                    // Reloads the rows that inactiveChkBx asks for.
+                                    if (inactiveChkBx.IsChecked == true)
+                                    {
+                                        FillGridWithInactiveData();
+                                    }
+                                    else
+                                    {
+                                        FillGrid(); // Mettre à jour la grille ou la source de données
+                                    }
                                     MessageBox.Show("Le permis a été archivé avec succès.", "Archivation réussie", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }
@@ -283,7 +289,14 @@ namespace IxvaVia.Screens
                                 // message.
                                 if (cmd.ExecuteNonQuery() > 0)
                                 {
-                                    FillGrid(); // Mettre à jour la grille ou la source de données
+                                    if (inactiveChkBx.IsChecked == true)
+                                    {
+                                        FillGridWithInactiveData();
+                                    }
+                                    else
+                                    {
+                                        FillGrid(); // Mettre à jour la grille ou la source de données
+                                    }
                                     MessageBox.Show("Le permis a été supprimé avec succès.", "Suppression réussie", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }

@@ -112,10 +112,11 @@ namespace IxvaVia.Screens
                     // Afficher la fenêtre sans fermer la fenêtre actuelle
                     Hide();
                     // ShowDialog blocks until Frm_PermitsModify closes, so the FillGrid below
-                    // reloads the rows after any change made there.
+                    // reloads the rows after any change made there, and the list shows again.
                     frmPermitsModify.ShowDialog();
 
                     FillGrid();
+                    Show();
                 }
             }
         }
