@@ -43,6 +43,8 @@ namespace IxvaVia.Screens
             catch (Exception ex)
             {
                 MessageBox.Show("Erreur lors du chargement du fichier appsettings.json : " + ex.Message, "Erreur de chargement", MessageBoxButton.OK, MessageBoxImage.Error);
+                // The settings read at login stand in, so the window can still reach the database.
+                _configuration = Functions.Fnc_Global.Configuration;
             }
 
             // Récupérer le nom du client à partir du clientCode

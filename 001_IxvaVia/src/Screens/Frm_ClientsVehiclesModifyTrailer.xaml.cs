@@ -35,7 +35,7 @@ namespace IxvaVia.Screens
             {
                 // The JSON file is optional, so a missing appsettings.json builds an empty
                 // configuration without throwing, and every GetConnectionString("LocalDb") below
-                // then returns null. If Build itself throws, _configuration stays null.
+                // then returns null. If Build itself throws, the catch takes the login's settings.
                 _configuration = builder.Build();
 
                 var configSection = _configuration.GetSection("ConnectionStrings");
@@ -50,6 +50,8 @@ namespace IxvaVia.Screens
                                  "Erreur de chargement",
                                  MessageBoxButton.OK,
                                  MessageBoxImage.Error);
+                // The settings read at login stand in, so the window can still reach the database.
+                _configuration = Functions.Fnc_Global.Configuration;
             }
 
             // Must follow the configuration block, since it reads _configuration. It also fills

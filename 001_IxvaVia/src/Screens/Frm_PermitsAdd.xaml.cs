@@ -42,8 +42,8 @@ namespace IxvaVia.Screens
             try
             {
                 // Because the file is optional, a missing file gives an empty configuration rather
-                // than an error. GetConnectionString then returns null. If Build throws,
-                // _configuration stays null.
+                // than an error. GetConnectionString then returns null. If Build throws, the
+                // catch takes the login's settings.
                 _configuration = builder.Build();
 
                 // Imprimer les sections de connexion pour le débogage
@@ -60,6 +60,8 @@ namespace IxvaVia.Screens
                 // Affichage d'un message d'erreur en cas de problème lors du chargement du fichier de configuration
                 MessageBox.Show($"Erreur lors du chargement du fichier appsettings.json : {ex.Message}",
                                 "Erreur de chargement", MessageBoxButton.OK, MessageBoxImage.Error);
+                // The settings read at login stand in, so the window can still reach the database.
+                _configuration = Functions.Fnc_Global.Configuration;
             }
 
             // Charger les données dans les ComboBox (clients, états, types de permis)
