@@ -640,8 +640,8 @@ namespace IxvaVia.Screens
                     System.IO.File.Move(tempFilePath, destinationFilePath);
 
                     // Ajouter les informations du document à la base de données après le déplacement réussi.
-                    // When that fails, the file goes back to wait in the temp folder and neither
-                    // success shown nor the contract saved.
+                    // When that fails, the file goes back to wait in the temp folder, no success is
+                    // shown and the contract is not saved.
                     if (!AddDocumentToDatabase(originalFileName, destinationFilePath, DateTime.Now, createdBy))
                     {
                         System.IO.File.Move(destinationFilePath, tempFilePath);

@@ -246,15 +246,7 @@ namespace IxvaVia.Screens
                                 // message.
                                 if (cmd.ExecuteNonQuery() > 0)
                                 {
-                                    // Reloads the rows that inactiveChkBx asks for.
-                                    if (inactiveChkBx.IsChecked == true)
-                                    {
-                                        FillGridWithInactiveData();
-                                    }
-                                    else
-                                    {
-                                        FillGrid(); // Mettre à jour la grille ou la source de données
-                                    }
+                                    FillGridAsChecked(); // Mettre à jour la grille ou la source de données
                                     MessageBox.Show("Le permis a été archivé avec succès.", "Archivation réussie", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }
@@ -291,14 +283,7 @@ namespace IxvaVia.Screens
                                 // message.
                                 if (cmd.ExecuteNonQuery() > 0)
                                 {
-                                    if (inactiveChkBx.IsChecked == true)
-                                    {
-                                        FillGridWithInactiveData();
-                                    }
-                                    else
-                                    {
-                                        FillGrid(); // Mettre à jour la grille ou la source de données
-                                    }
+                                    FillGridAsChecked(); // Mettre à jour la grille ou la source de données
                                     MessageBox.Show("Le permis a été supprimé avec succès.", "Suppression réussie", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }
@@ -344,6 +329,21 @@ namespace IxvaVia.Screens
         private void inactiveChkBx_Unchecked(object sender, RoutedEventArgs e)
         {
             FillGrid();
+        }
+
+        /// <summary>
+        /// Reloads the rows that inactiveChkBx asks for, as its two handlers do.
+        /// </summary>
+        private void FillGridAsChecked()
+        {
+            if (inactiveChkBx.IsChecked == true)
+            {
+                FillGridWithInactiveData();
+            }
+            else
+            {
+                FillGrid();
+            }
         }
     }
 }
