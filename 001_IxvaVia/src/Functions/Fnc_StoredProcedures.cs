@@ -4,6 +4,6 @@ namespace IxvaVia.Functions
 {
     public class Fnc_StoredProcedures
     {
-        public const string sqlClientVehicleConfiguationAdd = "sp_ClientVehicleConfigurationAdd";
+        public const string sqlClientVehicleConfigurationAdd = "sp_ClientVehicleConfigurationAdd";
     }
 }

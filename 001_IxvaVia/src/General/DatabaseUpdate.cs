@@ -69,10 +69,10 @@ namespace IxvaVia.General
                 {
                     externalConnection.Open();
 
-                    string updateWarnUpeDatabaseQuery = @"UPDATE clients SET IsDBNeedUpdated = 0 WHERE clientName = 'LorvaTro';";
+                    string updateDbNeedUpdatedQuery = @"UPDATE clients SET IsDBNeedUpdated = 0 WHERE clientName = 'LorvaTro';";
                     string updateVersionQuery = @"UPDATE clients SET clientERPVersion = @VersionNumber WHERE clientName = 'LorvaTro';";
 
-                    using (MySqlCommand updateCmd = new MySqlCommand(updateWarnUpeDatabaseQuery, externalConnection))
+                    using (MySqlCommand updateCmd = new MySqlCommand(updateDbNeedUpdatedQuery, externalConnection))
                     {
                         updateCmd.ExecuteNonQuery();
                     }

@@ -624,9 +624,9 @@ namespace IxvaVia.Screens
                     {
                         string clientCode = result.ToString();
 
-                        Frm_ClientsVehicles _ClientsVehicles = new Frm_ClientsVehicles(clientCode);
+                        Frm_ClientsVehicles frm_ClientsVehicles = new Frm_ClientsVehicles(clientCode);
                         this.Hide();
-                        _ClientsVehicles.ShowDialog();
+                        frm_ClientsVehicles.ShowDialog();
                         // Runs after the vehicles dialog closes. It replaces any unsaved edits in
                         // the fields with the stored values, and shows this window again.
                         LoadClientData();

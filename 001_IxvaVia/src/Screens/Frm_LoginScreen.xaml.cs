@@ -21,7 +21,7 @@ namespace IxvaVia.Screens
         {
             InitializeComponent();
 
-            // Initialize Configuration früh
+            // Initialisation de la configuration
             Fnc_Global.InitializeConfiguration();
 
             // Vérifiez et récupérez la version

@@ -18,7 +18,7 @@ namespace IxvaVia.Screens
         private readonly IConfiguration _configuration;
 
         // Variable pour vérifier si la navigation se fait depuis les clients
-        bool NavCheck = General.NavChecker.NavigationPermits.NavFromClients;
+        bool navFromClients = General.NavChecker.NavigationPermits.NavFromClients;
 
         // The files this window put in the shared temp folder. Save files only these, so what
         // other permits or other users left there stays out of this permit.
@@ -216,7 +216,7 @@ namespace IxvaVia.Screens
         // Méthode pour annuler et revenir à la liste des permis
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            ReturnAfterSave(this, NavCheck);
+            ReturnAfterSave(this, navFromClients);
         }
 
         /// <summary>
@@ -690,8 +690,8 @@ namespace IxvaVia.Screens
                     if (rowsAffected > 0)
                     {
                         MessageBox.Show("Contrat enregistré avec succès.");
-                        // NavCheck was read once at construction from NavFromClients.
-                        ReturnAfterSave(this, NavCheck);
+                        // navFromClients was read once at construction from NavFromClients.
+                        ReturnAfterSave(this, navFromClients);
                     }
                     else
                     {

@@ -186,9 +186,9 @@ namespace IxvaVia.Screens
 
         private void btnReturn_Click(object sender, RoutedEventArgs e)
         {
-            Frm_Dashboard connectWindow = new Frm_Dashboard();
+            Frm_Dashboard frm_Dashboard = new Frm_Dashboard();
             Hide();
-            connectWindow.Show();
+            frm_Dashboard.Show();
         }
 
         /// <summary>

@@ -188,9 +188,9 @@ namespace IxvaVia.Screens.Config
                         // null, and shows as an empty string.
                         if (result != null)
                         {
-                            string paymenTypeValue = result.ToString();
+                            string paymentTypeValue = result.ToString();
                             // Insérer le type de paiement dans la textbox
-                            paymentTypeTxtBx.Text = paymenTypeValue;
+                            paymentTypeTxtBx.Text = paymentTypeValue;
 
                             // Remplacer les boutons "Ajouter" et "Fermer" par les boutons Modifier et Annuler
                             btnAdd.Visibility = Visibility.Collapsed;
