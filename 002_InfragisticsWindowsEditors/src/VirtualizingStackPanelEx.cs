@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace Infragistics.Windows.Editors
 {
@@ -25,7 +24,7 @@ namespace Infragistics.Windows.Editors
                 UIElement scrollOwner = this.ScrollOwner;
 
                 if (scrollOwner != null &&
-                    scrollOwner.IsMeasureValid == true)
+                    scrollOwner.IsMeasureValid)
                 {
                     scrollOwner.InvalidateMeasure();
                 }

@@ -1,6 +1,4 @@
 using System;
-
-using Infragistics;
 using System.ComponentModel;
 
 namespace Infragistics.Windows.Editors

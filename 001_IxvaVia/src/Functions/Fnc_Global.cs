@@ -34,8 +34,6 @@ namespace IxvaVia.Functions
 
                 Configuration = builder.Build();
                 var connectionStrings = Configuration.GetSection("ConnectionStrings");
-                var localDb = connectionStrings["LocalDb"];
-                var externalDb = connectionStrings["ExternalDb"];
                 foreach (var child in connectionStrings.GetChildren())
                 {
                     Console.WriteLine($"{child.Key}");

@@ -46,8 +46,7 @@ namespace IxvaVia.General
         {
             using (WebClient client = new WebClient())
             {
-                string latestVersion = client.DownloadString(VersionUrl).Trim();
-                return latestVersion;
+                return client.DownloadString(VersionUrl).Trim();
             }
         }
 

@@ -562,7 +562,6 @@ namespace IxvaVia.Screens
                 var selectedPermit = sfDataGrid.SelectedItem as Contract; // Assurer que l'élément est du type attendu
                 if (selectedPermit != null)
                 {
-                    int _id = selectedPermit.Id;
                     using (MySqlConnection connection = new MySqlConnection(_configuration.GetConnectionString("LocalDb")))
                     {
                         try
@@ -571,7 +570,7 @@ namespace IxvaVia.Screens
                             // The contract is read again by id, so the permits window gets the
                             // stored number and client, not the grid copy.
                             MySqlCommand cmd = new MySqlCommand("SELECT contractNumber, contractClient FROM permits_contract WHERE id = @id", connection);
-                            cmd.Parameters.AddWithValue("@id", _id);
+                            cmd.Parameters.AddWithValue("@id", selectedPermit.Id);
 
                             MySqlDataReader dataReader = cmd.ExecuteReader();
 

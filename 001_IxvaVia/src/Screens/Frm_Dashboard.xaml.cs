@@ -13,7 +13,6 @@ namespace IxvaVia.Screens
     public partial class Frm_Dashboard : Window
     {
         private readonly IConfiguration _configuration;
-        private readonly Window _window;
         /// <summary>
         /// Main menu. The three grids share one cell and are switched by visibility, with one panel
         /// shown at a time.
@@ -24,7 +23,6 @@ namespace IxvaVia.Screens
             // Closing the dashboard goes through AppUtils.CloseApplication. Navigation below uses
             // Hide, which does not raise Closing.
             this.Closing += Frm_Dashboard_Closing;
-            _window = this;
 
             // Must run before _configuration is read, because GenerateExcel takes its connection
             // string from it.
