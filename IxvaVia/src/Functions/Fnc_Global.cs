@@ -36,7 +36,7 @@ namespace IxvaVia.Functions
                 var connectionStrings = Configuration.GetSection("ConnectionStrings");
                 foreach (var child in connectionStrings.GetChildren())
                 {
-                    Console.WriteLine($"{child.Key}");
+                    Console.WriteLine(child.Key);
                 }
 
             }

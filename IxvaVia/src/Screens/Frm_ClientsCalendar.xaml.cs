@@ -47,7 +47,7 @@ namespace IxvaVia.Screens
                 // themselves.
                 foreach (var child in _configuration.GetSection("ConnectionStrings").GetChildren())
                 {
-                    Console.WriteLine($"{child.Key}");
+                    Console.WriteLine(child.Key);
                 }
             }
             catch (Exception ex)

@@ -400,7 +400,7 @@ namespace IxvaVia.Screens
 
                                 // Nothing is written to the database at this point, and the grid
                                 // is not updated.
-                                System.Windows.MessageBox.Show($"Fichier déplacé dans le dossier temporaire. Cliquez sur 'Sauvegarder' pour le déplacer dans le dossier final.");
+                                System.Windows.MessageBox.Show("Fichier déplacé dans le dossier temporaire. Cliquez sur 'Sauvegarder' pour le déplacer dans le dossier final.");
                             }
                             catch (Exception ex)
                             {
@@ -432,7 +432,7 @@ namespace IxvaVia.Screens
                                 System.IO.File.Copy(filePath, destinationFilePath, true);
                                 droppedFiles.Add(destinationFilePath);
 
-                                System.Windows.MessageBox.Show($"Fichier déplacé dans le dossier temporaire. Cliquez sur 'Sauvegarder' pour le déplacer dans le dossier final.");
+                                System.Windows.MessageBox.Show("Fichier déplacé dans le dossier temporaire. Cliquez sur 'Sauvegarder' pour le déplacer dans le dossier final.");
                             }
                             catch (Exception ex)
                             {

@@ -102,10 +102,10 @@ namespace IxvaVia.Screens
                 {
                     // Récupérer l'identifiant du client du permis sélectionné
                     string permitNumber = selectedRow["contractNumber"].ToString();
-                    string clientName = selectedRow["contractClient"].ToString();
+                    string contractClient = selectedRow["contractClient"].ToString();
 
                     // Créer une instance de la fenêtre Frm_PermitsModify en passant l'identifiant du client
-                    Frm_PermitsModify frmPermitsModify = new Frm_PermitsModify(permitNumber, clientName);
+                    Frm_PermitsModify frmPermitsModify = new Frm_PermitsModify(permitNumber, contractClient);
 
                     // Afficher la fenêtre sans fermer la fenêtre actuelle
                     NavigationPermits.NavFromClients = false;
@@ -127,7 +127,7 @@ namespace IxvaVia.Screens
                 {
                     // Only rows with IsActive true; archiving sets IsActive to 0, which drops a
                     // row from this view. Ascending end date puts the soonest ending first.
-                    string query = $"SELECT * FROM permits_contract WHERE IsActive = true ORDER BY contractDateTo ASC";
+                    string query = "SELECT * FROM permits_contract WHERE IsActive = true ORDER BY contractDateTo ASC";
                     LocalDbConn.Open();
 
                     MySqlCommand cmd = new MySqlCommand(query, LocalDbConn);
@@ -313,7 +313,7 @@ namespace IxvaVia.Screens
             if (e.ChangedButton == MouseButton.Right)
             {
                 // Afficher le ContextMenu
-                var contextMenu = (this.Resources["DataGridContextMenu"] as ContextMenu);
+                var contextMenu = this.Resources["DataGridContextMenu"] as ContextMenu;
                 contextMenu.IsOpen = true;
             }
         }

@@ -447,7 +447,7 @@ namespace IxvaVia.Screens
 
                         string createdBy = GetUsersInformationsValue.username;
                         string title = "Nom du fichier";
-                        string defaultName = $"{Path.GetFileName(filePath)}";
+                        string defaultName = Path.GetFileName(filePath);
                         int xPos = -1;
                         int yPos = -1;
 

@@ -106,10 +106,10 @@ namespace IxvaVia.Screens
                 {
                     // Récupérer l'identifiant du client du permis sélectionné
                     string permitNumber = selectedRow["contractNumber"].ToString();
-                    string clientName = selectedRow["contractClient"].ToString();
+                    string contractClient = selectedRow["contractClient"].ToString();
 
                     // Créer une instance de la fenêtre Frm_PermitsModify en passant l'identifiant du client
-                    Frm_PermitsModify frmPermitsModify = new Frm_PermitsModify(permitNumber, clientName);
+                    Frm_PermitsModify frmPermitsModify = new Frm_PermitsModify(permitNumber, contractClient);
 
                     // Afficher la fenêtre sans fermer la fenêtre actuelle
                     Hide();
